@@ -1,0 +1,6 @@
+namespace PulseOximeter_PC_Client
+{
+    internal class parser
+    {
+    }
+}
