@@ -5,7 +5,6 @@ using System.IO;
 using System.Windows.Forms;
 using System.Windows.Media.Effects;
 using System.Windows;
-using NFX.IO;
 using NFX.Serialization.Slim;
 using System.Runtime.Serialization;
 using System.Collections.Generic;
