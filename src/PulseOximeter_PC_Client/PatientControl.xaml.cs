@@ -103,10 +103,9 @@ namespace PulseOximeter_PC_Client
         private void ShowData(DateTime start) //показ записи в таблице и на графиках
         {
             data_grid.ItemsSource = listView_datas;
-            DateTime t0 = listView_datas.Count != 0 ? listView_datas[0].date : start;
-            Draw(hr_line, listView_datas.Select(d => new Point((d.date - t0).TotalSeconds, d.PR)));
-            Draw(sat_line, listView_datas.Select(d => new Point((d.date - t0).TotalSeconds, d.spo2)));
-            Draw(per_line, listView_datas.Select(d => new Point((d.date - t0).TotalSeconds, d.perfusion)));
+            Draw(hr_line, listView_datas.Select(d => new Point((d.date - start).TotalSeconds, d.PR)));
+            Draw(sat_line, listView_datas.Select(d => new Point((d.date - start).TotalSeconds, d.spo2)));
+            Draw(per_line, listView_datas.Select(d => new Point((d.date - start).TotalSeconds, d.perfusion)));
             Draw(pul_line, fpg_datas.Select((d, i) => new Point(i, d.fpg)));
             Draw(hist1_line, Histogram(listView_datas.Select(d => (double)d.PR)));
             Draw(hist2_line, Histogram(listView_datas.Select(d => d.spo2)));
