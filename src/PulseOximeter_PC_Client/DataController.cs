@@ -26,7 +26,7 @@ namespace PulseOximeter_PC_Client
             [DataMember]
             public List<GetDataController.fpg_data> fpdata = new List<GetDataController.fpg_data>(); //все данные ФПГ объединенные в листы по 300 точек
         }
-        readonly private SlimSerializer slim_formatter = new SlimSerializer();
+        readonly private SlimSerializer slim_formatter = new SlimSerializer(typeof(AllDatas)); //из файла собирается только AllDatas
         private bool checkSave = false;
         static public BlurEffect blur = new BlurEffect();
         private static AllDatas resData; //финальный экземпляр класса полученнык данных для сохранения
@@ -117,10 +117,6 @@ namespace PulseOximeter_PC_Client
                     w.WriteLine($"{resData.fpdata[j].fpg}");
                 }
             }
-            foreach (var item in resData.fpdata)
-            {
-                w.WriteLine($"{item.fpg}");
-            }
             w.Close();
             using (FileStream file = new FileStream(fname + defaultExt, FileMode.Create, FileAccess.Write))
             {
@@ -188,6 +184,10 @@ namespace PulseOximeter_PC_Client
                 Saving(resData, name,ext);
                 return;
             }
+            if (selectedItemCount == 0) //не выбрано ничего и нет данных: сохранять нечего
+            {
+                return;
+            }
 
             ///---------------------------------------------------------------------------
             ///если выбрано для сохранения
@@ -236,7 +236,14 @@ namespace PulseOximeter_PC_Client
         }
         void resSave()
         {
-            Saving(resData, _name, _ext);
+            if (resData.mndata == null || resData.fpdata == null) //прибор не ответил при выгрузке записи
+            {
+                MainWindow.ShowMessage("Прибор не отвечает");
+            }
+            else
+            {
+                Saving(resData, _name, _ext);
+            }
             if (checkSave == true)
             {
                 System.Windows.Threading.Dispatcher.CurrentDispatcher.Invoke(() => { ApplyBlurEffect((Window)MainWindow.Instance.win); if (Xceed.Wpf.Toolkit.MessageBox.Show("Файл сохранен!") == MessageBoxResult.OK) { ClearBlurEffect((Window)MainWindow.Instance.win); } });

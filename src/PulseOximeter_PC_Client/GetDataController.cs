@@ -216,8 +216,15 @@ namespace PulseOximeter_PC_Client
             {
                 byte[] gendataReq = new byte[] { 0x01, 0x01 };
                 _serialPort.Write(gendataReq, 0, gendataReq.Length);
+                int cnt = 0;
                 do
                 {
+                    if (cnt > 200) //если слишком долго нет ответа
+                    {
+                        return null;
+                    }
+                    cnt += 1;
+                    Thread.Sleep(10);
                 } while (_serialPort.BytesToRead < 6);
                 byte[] genRead = new byte[_serialPort.BytesToRead];
                 _serialPort.Read(genRead, 0, genRead.Length);
@@ -243,8 +250,15 @@ namespace PulseOximeter_PC_Client
                 _serialPort.Write(softReq, 0, softReq.Length);
                 List<byte[]> softversions = new List<byte[]>();
                 byte[] versionRead = new byte[22];
+                int cnt = 0;
                 do
                 {
+                    if (cnt > 200) //если слишком долго нет ответа
+                    {
+                        return null;
+                    }
+                    cnt += 1;
+                    Thread.Sleep(10);
                 } while (_serialPort.BytesToRead < 22);
                 _serialPort.Read(versionRead, 0, 22);
                 softversions.Add(delimiter(versionRead, 2, 4));
@@ -262,8 +276,15 @@ namespace PulseOximeter_PC_Client
                 try
                 {
                     _serialPort.Write(turnOffMonitoringREQ, 0, turnOffMonitoringREQ.Length);
+                    int cnt = 0;
                     do
                     {
+                        if (cnt > 200) //если слишком долго нет ответа
+                        {
+                            return null;
+                        }
+                        cnt += 1;
+                        Thread.Sleep(10);
                     } while (_serialPort.BytesToRead < 3);
                     byte[] turnOffMonitoringANS = new byte[_serialPort.BytesToRead];
                     _serialPort.Read(turnOffMonitoringANS, 0, turnOffMonitoringANS.Length);

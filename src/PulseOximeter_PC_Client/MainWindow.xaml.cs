@@ -59,7 +59,7 @@ namespace PulseOximeter_PC_Client
             RunWorker((s, a) => a.Result = (GetDataController.GeneralData(), GetDataController.GetSoftVersion()), null, (s, a) =>
             {
                 (GetDataController.GenData gen, List<byte[]> soft) = a.Error == null ? ((GetDataController.GenData, List<byte[]>))a.Result : (null, null);
-                if (gen == null)
+                if (gen == null || soft == null)
                 {
                     ShowMessage("Прибор не отвечает");
                     return;
@@ -77,7 +77,7 @@ namespace PulseOximeter_PC_Client
         {
             RunWorker((s, a) => a.Result = GetDataController.turnOffMonitoring(), null, (s, a) =>
             {
-                bool? res = (bool?)a.Result;
+                bool? res = a.Error == null ? (bool?)a.Result : null;
                 ShowMessage(res == true ? "Мониторинг выключен" : res == false ? "Мониторинг не выключен" : "Прибор не отвечает");
             });
         }

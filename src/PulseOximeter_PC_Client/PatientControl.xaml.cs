@@ -65,11 +65,11 @@ namespace PulseOximeter_PC_Client
             MainWindow.RunWorker(GetDataController.Main_Data_DoWork, (s, a) => data_list.Items.Add(a.UserState), (s, a) =>
             {
                 data_list.IsEnabled = show_Button.IsEnabled = true;
-                if (NoResult(a)) { return; }
+                if (NoResult(a)) { data_list.Items.Clear(); return; }
                 listDatas = (List<GetDataController.ListData>)a.Result;
             });
         }
-        private void data_list_SelectionChanged(object sender, SelectionChangedEventArgs e) //загрузка первой выбранной записи с прибора
+        private void data_list_SelectionChanged(object sender, SelectionChangedEventArgs e) //загрузка выбранной записи с прибора
         {
             if (loadBlock || data_list.SelectedIndex < 0) { return; }
             GetDataController.ListData item = listDatas[data_list.SelectedIndex];
@@ -146,8 +146,18 @@ namespace PulseOximeter_PC_Client
         {
             OpenFileDialog dialog = new OpenFileDialog() { Filter = "Telsatix files (*.TELSATIXDATA)|*.TELSATIXDATA" };
             if (loadBlock || dialog.ShowDialog() != true) { return; }
-            (object datas, DateTime start) = new DataController().LoadData(dialog.FileName);
-            DataController.AllDatas all = (DataController.AllDatas)datas;
+            DataController.AllDatas all;
+            DateTime start;
+            try
+            {
+                (object datas, start) = new DataController().LoadData(dialog.FileName);
+                all = (DataController.AllDatas)datas;
+            }
+            catch (Exception) //чужой или переименованный файл
+            {
+                MainWindow.ShowMessage("Не удалось загрузить файл");
+                return;
+            }
             listView_datas = all.mndata;
             fpg_datas = all.fpdata;
             last_selected_start_date = all.start_date;

@@ -1,6 +1,6 @@
-// Stand-in for NFX's SlimSerializer (the NFX package is not served here): only the two members that
+// Stand-in for NFX's SlimSerializer (the NFX package is not served here): only the members that
 // DataController calls. It hands on to DataContractSerializer and writes the object's type name ahead
-// of the data, since Deserialize is given no type by its caller.
+// of the data; Deserialize reads the name back and builds only a type given to the constructor.
 using System;
 using System.IO;
 using System.Runtime.Serialization;
@@ -9,6 +9,13 @@ namespace NFX.Serialization.Slim
 {
     public class SlimSerializer
     {
+        private readonly Type[] knownTypes;
+
+        public SlimSerializer(params Type[] knownTypes)
+        {
+            this.knownTypes = knownTypes;
+        }
+
         public void Serialize(Stream stream, object root)
         {
             Type type = root.GetType();
@@ -18,7 +25,8 @@ namespace NFX.Serialization.Slim
 
         public object Deserialize(Stream stream)
         {
-            Type type = Type.GetType(new BinaryReader(stream).ReadString(), true);
+            string name = new BinaryReader(stream).ReadString();
+            Type type = Array.Find(knownTypes, t => t.AssemblyQualifiedName == name) ?? throw new SerializationException("Unexpected type " + name);
             return new DataContractSerializer(type).ReadObject(stream);
         }
     }

@@ -33,6 +33,7 @@ namespace PulseOximeterDevice
         public byte Battery;
         public byte[] Versions = new byte[20];
         public byte MonitoringAnswer;
+        public bool Silent; // не отвечать на команды
         public List<(DateTime Time, byte Code)> Events = new List<(DateTime, byte)>();
         public List<Recording> Recordings = new List<Recording>();
         public string PortName { get; }
@@ -123,7 +124,7 @@ namespace PulseOximeterDevice
                         End(answer, 6);
                         break;
                 }
-                byte[] bytes = answer.ToArray();
+                byte[] bytes = Silent ? new byte[0] : answer.ToArray();
                 write(master, bytes, (IntPtr)bytes.Length);
             }
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.Serialization;
 using NFX.Serialization.Slim;
 using Xunit;
 
@@ -43,6 +44,12 @@ namespace PulseOximeter_PC_Client.Tests
                          loaded.mndata.ConvertAll(m => (m.date, m.PR, m.spo2, m.perfusion, m.signalQuality)));
             Assert.Equal(new[] { 5, -3, 70000 }, loaded.fpdata.ConvertAll(f => f.fpg));
             Assert.Equal(new[] { "5", "-3", "70000" }, File.ReadAllLines(path + ".csv"));
+
+            using (FileStream file = new FileStream(path, FileMode.Create)) // a file that holds something else is refused
+            {
+                new SlimSerializer().Serialize(file, saved.fpdata);
+            }
+            Assert.Throws<SerializationException>(() => new DataController().LoadData(path));
             Directory.Delete(folder, true);
         }
     }

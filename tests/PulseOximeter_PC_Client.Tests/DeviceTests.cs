@@ -52,6 +52,11 @@ namespace PulseOximeter_PC_Client.Tests
             device.MonitoringAnswer = 0;
             Assert.False(GetDataController.turnOffMonitoring());
 
+            device.Silent = true; // a device that doesn't answer: each request gives up after its wait
+            Assert.Null(GetDataController.GeneralData());
+            Assert.Null(GetDataController.GetSoftVersion());
+            Assert.Null(GetDataController.turnOffMonitoring());
+
             GetDataController.disconnect();
             Assert.Null(GetDataController.turnOffMonitoring()); // no device: "Прибор не отвечает"
             Assert.False(GetDataController.Connect(device.PortName + "-none"));
