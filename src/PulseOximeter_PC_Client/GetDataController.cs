@@ -106,7 +106,7 @@ namespace PulseOximeter_PC_Client
                             if (dev.Contains(comport))
                             {
                                 dev.Remove(comport);
-                                comports.Add((string)rk6.GetValue("PortName"));
+                                comports.Add(comport);
                             }
 
                         }
@@ -246,7 +246,6 @@ namespace PulseOximeter_PC_Client
             lock (locker)
             {
                 byte[] softReq = new byte[] { 0x02, 0x04 };
-                List<byte> version = new List<byte>();
                 _serialPort.Write(softReq, 0, softReq.Length);
                 List<byte[]> softversions = new List<byte[]>();
                 byte[] versionRead = new byte[22];
@@ -331,7 +330,6 @@ namespace PulseOximeter_PC_Client
                    Convert.ToByte(date.Month), //Мм
                    Convert.ToByte(date.Day)  //Дд
                 };
-                List<byte> log = new List<byte>();
                 int i = 0;
                 _serialPort.Write(logData, 0, logData.Length);
                 List<LogsData> logsData_list = new List<LogsData>();
@@ -358,14 +356,10 @@ namespace PulseOximeter_PC_Client
                             Thread.Sleep(10);
                         }
                     }
-                    catch (Exception e1)
+                    catch (Exception)
                     {
-                        if (e1 != null)
-                        {
-                            isReceived = false;
-                            break;
-                        }
-
+                        isReceived = false;
+                        break;
                     }
 
                     if (isReceived == false)
@@ -432,7 +426,6 @@ namespace PulseOximeter_PC_Client
                     Convert.ToByte(endTime.Minute), //мм
                     Convert.ToByte(endTime.Second), //сс
                 };
-                List<byte> log = new List<byte>();  //листы для промежуточного хранения данных
                 int i = 0; //для отсчета прочитанных посылок
                 _serialPort.Write(logData, 0, logData.Length);
                 List<ListData> resData_list = new List<ListData>();
@@ -460,14 +453,10 @@ namespace PulseOximeter_PC_Client
                             Thread.Sleep(10);
                         }
                     }
-                    catch (Exception e1)
+                    catch (Exception)
                     {
-                        if (e1 != null)
-                        {
-                            isReceived = false;
-                            break;
-                        }
-
+                        isReceived = false;
+                        break;
                     }
 
                     if (isReceived == false)
@@ -527,7 +516,6 @@ namespace PulseOximeter_PC_Client
                     sdLoc[10],
                     sdLoc[11],
                     };
-                    List<byte> log = new List<byte>();
                     int i = 0; //для отсчета прочитанных посылок
                     _serialPort.Write(logData, 0, logData.Length); //запись в порт
                     List<MnData> resData_list = new List<MnData>();
@@ -557,12 +545,9 @@ namespace PulseOximeter_PC_Client
                                 Thread.Sleep(10);
                             }
                         }
-                        catch (Exception e1)
+                        catch (Exception)
                         {
-                            if (e1 != null)
-                            {
-                                isReceived = false;
-                            }
+                            isReceived = false;
                         }
                         if (isReceived == false)
                         {
@@ -633,10 +618,8 @@ namespace PulseOximeter_PC_Client
                         sdLocFPG[10],
                         sdLocFPG[11],
                     };
-                    List<byte> log = new List<byte>();
                     _serialPort.Write(logData, 0, logData.Length);
                     List<fpg_data> resData_list = new List<fpg_data>();
-                    int cnt1 = 0; //для отсчета циклов ожидания данных
                     while (true)//чтение данных с прибора посылками и запись их в resData_list
                     {
                         fpg_data resData = new fpg_data();
@@ -661,16 +644,12 @@ namespace PulseOximeter_PC_Client
                                 }
                                 cnt += 1;
                                 Thread.Sleep(10);
-                                cnt1 += 1;
 
                             }
                         }
-                        catch (Exception e1)
+                        catch (Exception)
                         {
-                            if (e1 != null)
-                            {
-                                isReceived = false;
-                            }
+                            isReceived = false;
                         }
                         if (isReceived == false)
                         {
