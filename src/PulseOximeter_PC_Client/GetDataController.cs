@@ -318,11 +318,11 @@ namespace PulseOximeter_PC_Client
 
 
 
-        public static void doWork(object sender, DoWorkEventArgs e)
+        public static void GetLogs_DoWork(object sender, DoWorkEventArgs e)
         {
             lock (locker)
             {
-                byte[] logData = new byte[]
+                byte[] logReq = new byte[]
                 {
                     0x01, //Код запроса
                    0x02, // номер команды
@@ -331,7 +331,7 @@ namespace PulseOximeter_PC_Client
                    Convert.ToByte(date.Day)  //Дд
                 };
                 int i = 0;
-                _serialPort.Write(logData, 0, logData.Length);
+                _serialPort.Write(logReq, 0, logReq.Length);
                 List<LogsData> logsData_list = new List<LogsData>();
                 while (true)//чтение данных с прибора посылками и запись их в logsData_list
                 {
@@ -408,7 +408,7 @@ namespace PulseOximeter_PC_Client
         {
             lock (locker) //блокировка кода между потоками, чтобы не мешали друг другу
             {
-                byte[] logData = new byte[]
+                byte[] listReq = new byte[]
                 {
                     0x01, //Код запроса
                     0x03, // номер команды
@@ -427,7 +427,7 @@ namespace PulseOximeter_PC_Client
                     Convert.ToByte(endTime.Second), //сс
                 };
                 int i = 0; //для отсчета прочитанных посылок
-                _serialPort.Write(logData, 0, logData.Length);
+                _serialPort.Write(listReq, 0, listReq.Length);
                 List<ListData> resData_list = new List<ListData>();
                 while (true)
                 {
@@ -499,7 +499,7 @@ namespace PulseOximeter_PC_Client
             {
                 try
                 {
-                    byte[] logData = new byte[]
+                    byte[] dataReq = new byte[]
                     {
                     0x01, //Код запроса
                     0x04, // номер команды
@@ -517,7 +517,7 @@ namespace PulseOximeter_PC_Client
                     sdLoc[11],
                     };
                     int i = 0; //для отсчета прочитанных посылок
-                    _serialPort.Write(logData, 0, logData.Length); //запись в порт
+                    _serialPort.Write(dataReq, 0, dataReq.Length); //запись в порт
                     List<MnData> resData_list = new List<MnData>();
                     while (true)//чтение данных с прибора посылками и запись их в resData_list
                     {
@@ -601,7 +601,7 @@ namespace PulseOximeter_PC_Client
             {
                 try
                 {
-                    byte[] logData = new byte[]
+                    byte[] fpgReq = new byte[]
                     {
                         0x01, //Код запроса
                         0x05, // номер команды
@@ -618,7 +618,7 @@ namespace PulseOximeter_PC_Client
                         sdLocFPG[10],
                         sdLocFPG[11],
                     };
-                    _serialPort.Write(logData, 0, logData.Length);
+                    _serialPort.Write(fpgReq, 0, fpgReq.Length);
                     List<fpg_data> resData_list = new List<fpg_data>();
                     while (true)//чтение данных с прибора посылками и запись их в resData_list
                     {

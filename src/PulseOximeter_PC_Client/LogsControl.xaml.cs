@@ -27,7 +27,7 @@ namespace PulseOximeter_PC_Client
             GetDataController.date = log_date.SelectedDate.Value;
             lgsgrid.Items.Clear();
             show_Button.IsEnabled = false;
-            MainWindow.RunWorker(GetDataController.doWork, GetDataController.worker_ProgressChanged, (s, a) =>
+            MainWindow.RunWorker(GetDataController.GetLogs_DoWork, GetDataController.worker_ProgressChanged, (s, a) =>
             {
                 show_Button.IsEnabled = true;
                 if (a.Error != null) { MainWindow.ShowMessage("Прибор не отвечает"); }

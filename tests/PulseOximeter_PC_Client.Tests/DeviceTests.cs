@@ -71,14 +71,14 @@ namespace PulseOximeter_PC_Client.Tests
             List<object> progress = new List<object>();
 
             GetDataController.date = new DateTime(2026, 3, 5);
-            var log = (List<GetDataController.LogsData>)Run(GetDataController.doWork, progress);
+            var log = (List<GetDataController.LogsData>)Run(GetDataController.GetLogs_DoWork, progress);
 
             Assert.Equal(new[] { ("13:10:03", "Датчик был отключён от устройства"), ("23:59:17", "Устройство было включено") },
                          log.Select(x => (x.date, x.codeLog)));
             Assert.Equal(log, progress);
 
             GetDataController.date = new DateTime(2026, 3, 7);
-            Assert.Empty((List<GetDataController.LogsData>)Run(GetDataController.doWork, progress));
+            Assert.Empty((List<GetDataController.LogsData>)Run(GetDataController.GetLogs_DoWork, progress));
         }
 
         [Fact]
