@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using System.Collections.Generic;
 
@@ -8,10 +7,9 @@ namespace PulseOximeter_PC_Client
     {
         public static string redefine(byte code)
         {
-            int intCode = Convert.ToInt32(code);
-            return codeDefen.Where(x => x.Key == intCode).FirstOrDefault().Value;
+            return codeDefinitions.Where(x => x.Key == code).FirstOrDefault().Value;
         }
-        private static Dictionary<int, string> codeDefen = new Dictionary<int, string>()
+        private static Dictionary<int, string> codeDefinitions = new Dictionary<int, string>()
             {
                 { 0,"Устройство было включено" },
                 { 1,  "Устройство было выключено" },
