@@ -17,7 +17,7 @@ namespace PulseOximeter_PC_Client
     public partial class PatientControl : UserControl
     {
         public static PatientControl Instance;
-        public static bool flag = false; //запись показана, графики можно располагать
+        public static bool recordShown = false; //запись показана, графики можно располагать
         public static bool loadBlock = false; //идёт сохранение, новая запись не загружается
         public static List<GetDataController.ListData> listDatas = new List<GetDataController.ListData>(); //найденные записи в порядке data_list.Items
         public static List<GetDataController.fpg_data> fpg_datas = new List<GetDataController.fpg_data>(); //ФПГ показанной записи
@@ -40,7 +40,7 @@ namespace PulseOximeter_PC_Client
                 button.Unchecked += plots_Changed;
             }
         }
-        public static void visiblt(UIElement elem)
+        public static void SetVisible(UIElement elem)
         {
             elem.Visibility = Visibility.Visible;
         }
@@ -110,7 +110,7 @@ namespace PulseOximeter_PC_Client
             Draw(hist1_line, Histogram(listView_datas.Select(d => (double)d.PR)));
             Draw(hist2_line, Histogram(listView_datas.Select(d => d.spo2)));
             record_Text.Text = $"Запись от {start}";
-            flag = true;
+            recordShown = true;
             plots_Changed(null, null);
             save_Button.IsEnabled = listView_datas.Count != 0;
         }

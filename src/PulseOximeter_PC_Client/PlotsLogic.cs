@@ -18,15 +18,15 @@ namespace PulseOximeter_PC_Client
         }
         public static void LocationLogicHist()
         {
-            if (PatientControl.flag)
+            if (PatientControl.recordShown)
             {
                 int counter = 0;
                 foreach (var elem in checking)
                 {
                     if (elem.Key.IsChecked == true && elem.Key.IsEnabled)
                     {
-                            if (elem.Key == PatientControl.Instance.hrb) { PatientControl.visiblt(PatientControl.Instance.hist1); }
-                            else if (elem.Key == PatientControl.Instance.satb) { PatientControl.visiblt(PatientControl.Instance.hist2); }
+                            if (elem.Key == PatientControl.Instance.hrb) { PatientControl.SetVisible(PatientControl.Instance.hist1); }
+                            else if (elem.Key == PatientControl.Instance.satb) { PatientControl.SetVisible(PatientControl.Instance.hist2); }
                             else break;
                         counter++;
                     }
@@ -52,7 +52,7 @@ namespace PulseOximeter_PC_Client
         }
         public static void LocationLogic()
         {
-            if (PatientControl.flag)
+            if (PatientControl.recordShown)
             {
                 int counter = 0;
                 if (PatientControl.fpg_datas.Count == 0) { PatientControl.Instance.pulb.IsChecked = false; }
@@ -60,7 +60,7 @@ namespace PulseOximeter_PC_Client
                 {
                     if (elem.Key.IsChecked == true && elem.Key.IsEnabled)
                     {
-                        PatientControl.visiblt(elem.Value);
+                        PatientControl.SetVisible(elem.Value);
                         counter++;
                     }
                 }
