@@ -38,8 +38,8 @@ namespace PulseOximeter_PC_Client
         {
             using (FileStream file = new FileStream(fileName, FileMode.OpenOrCreate)) //открытие выбранного файла
             {
-                object DatasFromXML = slim_formatter.Deserialize(file);             //десериализация всех мона данных из файла в объект
-                AllDatas datas = (AllDatas)DatasFromXML;                            //преобразование объекта к нужному классу
+                object DatasFromFile = slim_formatter.Deserialize(file);            //десериализация всех мона данных из файла в объект
+                AllDatas datas = (AllDatas)DatasFromFile;                            //преобразование объекта к нужному классу
 
                 StreamWriter w = new StreamWriter(fileName+".csv");                 //запись данных в формат csv в текущей папке
                 foreach (var item in datas.fpdata)
@@ -48,7 +48,7 @@ namespace PulseOximeter_PC_Client
                 }
                 w.Close();
 
-                return (DatasFromXML, ParserFromFileName(fileName));                                //возврат объекта классу PatientControl для дальнейшей обработки
+                return (DatasFromFile, ParserFromFileName(fileName));                               //возврат объекта классу PatientControl для дальнейшей обработки
             }
         }
 
@@ -246,7 +246,7 @@ namespace PulseOximeter_PC_Client
             }
             if (checkSave == true)
             {
-                System.Windows.Threading.Dispatcher.CurrentDispatcher.Invoke(() => { ApplyBlurEffect((Window)MainWindow.Instance.win); if (Xceed.Wpf.Toolkit.MessageBox.Show("Файл сохранен!") == MessageBoxResult.OK) { ClearBlurEffect((Window)MainWindow.Instance.win); } });
+                System.Windows.Threading.Dispatcher.CurrentDispatcher.Invoke(() => { ApplyBlurEffect(MainWindow.Instance.win); if (Xceed.Wpf.Toolkit.MessageBox.Show("Файл сохранен!") == MessageBoxResult.OK) { ClearBlurEffect(MainWindow.Instance.win); } });
             }
             //очищение отображаемого прогресса
             System.Windows.Threading.Dispatcher.CurrentDispatcher.Invoke(() =>
